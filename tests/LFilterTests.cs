@@ -35,5 +35,12 @@ namespace DordaVia.Tests
             Assert.InRange(Peak(Run(band, i => Math.Sin(2 * Math.PI * 40 * i / Fs))), 0.0, 0.05);
         }
 
+        [Fact]
+        public void OddOrderLowPassHalvesThePowerAtItsCutoff()
+        {
+            var low = new FilterParameter { Order = 3, FilterType = FilterType.low, HighCutoff = 10 };
+
+            Assert.InRange(Peak(Run(low, i => Math.Sin(2 * Math.PI * 10 * i / Fs))), 0.65, 0.75);
+        }
     }
 }

@@ -158,6 +158,7 @@ namespace DordaVia
             var Pn_x = new double[n + 1];
 
             c[0] = 1;
+            if (n % 2 == 1) c[1] = 1;   // odd orders have the real pole factor (s + 1)
             int Np = n % 2 == 1 ? (n - 1) / 2 : n / 2;
 
             for (int i = 1; i <= Np; i++)
