@@ -37,9 +37,9 @@ namespace DordaVia
         {
             if(MainDataGrid.SelectedItem!=null)
             {
-                // Position of the selected item in the grid's item view; Delete uses it as an
-                // index into _FilterParameterList.
-                _SelectedIndex = MainDataGrid.Items.IndexOf(MainDataGrid.SelectedItem);
+                // Position of the selected item in _FilterParameterList, which Delete removes; the
+                // grid's view order differs from it once a column is sorted.
+                _SelectedIndex = _FilterParameterList.IndexOf((FilterParameter)MainDataGrid.SelectedItem);
                 DeleteButton.IsEnabled = true;
             }
             else
