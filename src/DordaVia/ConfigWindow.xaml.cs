@@ -50,7 +50,7 @@ namespace DordaVia
 
         private readonly ObservableCollection<RangeComboBoxList> accRangeComboBoxList = new ObservableCollection<RangeComboBoxList>();
         private readonly ObservableCollection<RangeComboBoxList> gyroRangeComboBoxList = new ObservableCollection<RangeComboBoxList>();
-        private readonly ObservableCollection<RangeComboBoxList> samplengRateComboBoxList = new ObservableCollection<RangeComboBoxList>();
+        private readonly ObservableCollection<RangeComboBoxList> samplingRateComboBoxList = new ObservableCollection<RangeComboBoxList>();
 
         public ConfigWindow()
         {
@@ -78,13 +78,13 @@ namespace DordaVia
             gyroRangeComboBoxList.Add(new RangeComboBoxList() { DisplayName = "2000DPS", Value = 0 });
             GyroRangeComboBox.SelectedIndex = (Properties.Settings.Default.GyroRange == 0 ? 3 : Properties.Settings.Default.GyroRange - 1);
 
-            SamplingRateComboBox.ItemsSource = samplengRateComboBoxList;
-            samplengRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "20Hz", Value = 1 });
-            samplengRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "50Hz", Value = 2 });
-            samplengRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "100Hz", Value = 3 });
-            samplengRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "250Hz", Value = 4 });
-            samplengRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "500Hz", Value = 5 });
-            samplengRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "1000Hz", Value = 0 });
+            SamplingRateComboBox.ItemsSource = samplingRateComboBoxList;
+            samplingRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "20Hz", Value = 1 });
+            samplingRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "50Hz", Value = 2 });
+            samplingRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "100Hz", Value = 3 });
+            samplingRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "250Hz", Value = 4 });
+            samplingRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "500Hz", Value = 5 });
+            samplingRateComboBoxList.Add(new RangeComboBoxList() { DisplayName = "1000Hz", Value = 0 });
             // Same rule over six items: SamplingRate 0 gives index 5 (1000Hz), and 4 gives index 3
             // (250Hz).
             SamplingRateComboBox.SelectedIndex = (Properties.Settings.Default.SamplingRate == 0 ? 5 : Properties.Settings.Default.SamplingRate - 1);
@@ -194,7 +194,7 @@ namespace DordaVia
             // the dialog reopens.
             Properties.Settings.Default.AccRange = accRangeComboBoxList[AccRangeComboBox.SelectedIndex].Value;
             Properties.Settings.Default.GyroRange = gyroRangeComboBoxList[GyroRangeComboBox.SelectedIndex].Value;
-            Properties.Settings.Default.SamplingRate = samplengRateComboBoxList[SamplingRateComboBox.SelectedIndex].Value;
+            Properties.Settings.Default.SamplingRate = samplingRateComboBoxList[SamplingRateComboBox.SelectedIndex].Value;
             Properties.Settings.Default.LogFolder = LogFolderTextBox.Text;
             // Nothing is persisted until every check above has passed, and then all settings are
             // saved together.
