@@ -22,7 +22,7 @@ namespace DordaVia
         /// Reused line buffer, cleared after every header or row so text never carries over into
         /// the next line.
         /// </summary>
-        private StringBuilder WData = new StringBuilder();
+        private StringBuilder _LineBuffer = new StringBuilder();
 
         public CsvLog(string filenametag)
         {
@@ -43,7 +43,7 @@ namespace DordaVia
                 Close();    // 念のために、前のファイルを閉じてから開く
 
                 // ファイル名作成し、開く
-                System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 // Shift_JIS needs the code-page provider registered just above; without it
                 // GetEncoding throws and Open returns false.
                 Encoding enc = Encoding.GetEncoding("Shift_JIS");
@@ -54,20 +54,20 @@ namespace DordaVia
                 _Writer.AutoFlush = true;
 
                 // ファイルのヘッダ作成
-                WData.Append("Time");
+                _LineBuffer.Append("Time");
                 // Header example: a column AccX with unit G plus a column T with no unit gives
                 // Time,AccX[G],T,Temp.
                 foreach (ColConfig colconfig in _FileConfig.Cols)
                 {
-                    WData.Append("," + colconfig.Name);
+                    _LineBuffer.Append("," + colconfig.Name);
                     if (colconfig.Unit != string.Empty)
                     {
-                        WData.Append("[" + colconfig.Unit + "]");
+                        _LineBuffer.Append("[" + colconfig.Unit + "]");
                     }
                 }
-                WData.Append(",Temp");
-                _Writer.WriteLine(WData.ToString());
-                WData.Clear();
+                _LineBuffer.Append(",Temp");
+                _Writer.WriteLine(_LineBuffer.ToString());
+                _LineBuffer.Clear();
                 return true;
             }
             catch (System.Exception)
@@ -89,20 +89,20 @@ namespace DordaVia
 
             // The time comes from the frame's theoretical timestamp, with milliseconds, rather
             // than from the clock at write time.
-            WData.Append(frame.TheoreticalMeasurementDateTime.ToString("yyyy/MM/dd HH:mm:ss.fff"));
+            _LineBuffer.Append(frame.TheoreticalMeasurementDateTime.ToString("yyyy/MM/dd HH:mm:ss.fff"));
 
             // 各列
             foreach (var value in frame.Values)
             {
-                WData.Append("," + value.ToString());
+                _LineBuffer.Append("," + value.ToString());
             }
 
             if (_Writer != null)
             {
-                _Writer.WriteLine(WData.ToString());
+                _Writer.WriteLine(_LineBuffer.ToString());
             }
 
-            WData.Clear();
+            _LineBuffer.Clear();
         }
 
         public void Close()
