@@ -146,11 +146,10 @@ namespace DordaVia
         {
             // Distinct collapses devices that share a name, so this list can be shorter than the
             // one from GetBleDevices.
-            var list = GetBleDevices(includeNameless: false)
+            return GetBleDevices(includeNameless: false)
                     .Select(x => x.Name)
                     .Distinct()
                     .ToList();
-            return list;
         }
     }
 
