@@ -15,9 +15,6 @@ namespace DordaVia
         public double samplingRate;
         public string filterType;        
 
-        //PI
-        private const double PI = 3.14159265358979323846;
-
         public LFilter(int order, double lowCutoff, double highCutoff, double samplingRate, string filterType)
         {
             this.order = order;
@@ -48,29 +45,29 @@ namespace DordaVia
                 cutoffFreq[i] = (cutoffFreq[i] / samplingRate) * 2;
             }
 
-            var a = new double[filterOrder + 1];
             var b = new double[filterOrder + 1];
+            var a = new double[filterOrder + 1];
             var temp = new double[filterOrder + 1];
 
             if (filterType == "low")
             {
 
                 ButterPoly(temp, filterOrder);
-                double wcDigital = Math.Tan(PI / 2 * cutoffFreq[1]);
+                double wcDigital = Math.Tan(Math.PI / 2 * cutoffFreq[1]);
                 double denominatorValue = 0;
                 for (int i = 0; i <= filterOrder; i++)
                 {
                     denominatorValue += temp[i] / Math.Pow(wcDigital, i);
                 }
 
-                a[0] = 1;
-                a[1] = 1;
+                b[0] = 1;
+                b[1] = 1;
 
-                PolyPow(a, filterOrder);
+                PolyPow(b, filterOrder);
 
                 for (int i = 0; i <= filterOrder; i++)
                 {
-                    a[i] = a[i] / denominatorValue;
+                    b[i] = b[i] / denominatorValue;
                 }
 
 
@@ -90,7 +87,7 @@ namespace DordaVia
 
                     for (int i = 0; i <= filterOrder; i++)
                     {
-                        b[i] = b[i] + (temp[k] / Math.Pow(wcDigital, (double)k) * array2[i] / denominatorValue);
+                        a[i] = a[i] + (temp[k] / Math.Pow(wcDigital, k) * array2[i] / denominatorValue);
                     }
                 }
 
@@ -99,7 +96,7 @@ namespace DordaVia
             else if (filterType == "high")
             {
                 ButterPoly(temp, filterOrder);
-                double wcDigital = Math.Tan(PI / 2 * cutoffFreq[0]);
+                double wcDigital = Math.Tan(Math.PI / 2 * cutoffFreq[0]);
                 double denominatorValue = 0;
                 for (int i = 0; i <= filterOrder; i++)
                 {
@@ -107,14 +104,14 @@ namespace DordaVia
                 }
 
 
-                a[0] = 1;
-                a[1] = -1;
+                b[0] = 1;
+                b[1] = -1;
 
-                PolyPow(a, filterOrder);
+                PolyPow(b, filterOrder);
 
                 for (int i = 0; i <= filterOrder; i++)
                 {
-                    a[i] = a[i] / denominatorValue;
+                    b[i] = b[i] / denominatorValue;
                 }
 
                 for (int k = 0; k <= filterOrder; k++)
@@ -133,7 +130,7 @@ namespace DordaVia
 
                     for (int i = 0; i <= filterOrder; i++)
                     {
-                        b[i] = b[i] + (temp[k] * Math.Pow(wcDigital, (double)k) * array2[i] / denominatorValue);
+                        a[i] = a[i] + (temp[k] * Math.Pow(wcDigital, k) * array2[i] / denominatorValue);
                     }
                 }
             }
@@ -144,13 +141,13 @@ namespace DordaVia
                 var f1 = cutoffFreq[0];
                 var f2 = cutoffFreq[1];
 
-                b = ComputeDenCoeffs(filterOrder, f1, f2);
-                a = ComputeNumCoeffs(filterOrder, f1, f2, b);
-                Array.Resize(ref b, filterOrder * 2 + 1);
+                a = ComputeDenCoeffs(filterOrder, f1, f2);
+                b = ComputeNumCoeffs(filterOrder, f1, f2, a);
+                Array.Resize(ref a, filterOrder * 2 + 1);
 
             }
 
-            return (a, b);
+            return (b, a);
         }
 
         private static void ButterPoly(double[] c, int n)
@@ -165,7 +162,7 @@ namespace DordaVia
             {
                 Pn_x[0] = 1;
                 Pn_x[2] = 1;
-                Pn_x[1] = -2 * Math.Cos(PI * (2 * i + n - 1) / (2 * n));
+                Pn_x[1] = -2 * Math.Cos(Math.PI * (2 * i + n - 1) / (2 * n));
 
                 PolyTimes(c, Pn_x);
             }
@@ -214,18 +211,17 @@ namespace DordaVia
 
             a[2 * filterOrder] = temp[filterOrder];
 
-            var omega = 4 * Math.Tan(PI * lcutoff / 2);
-            double omega1 = 4 * Math.Tan(PI * ucutoff / 2);
+            var omega = 4 * Math.Tan(Math.PI * lcutoff / 2);
+            double omega1 = 4 * Math.Tan(Math.PI * ucutoff / 2);
 
             var omega0 = Math.Sqrt(omega * omega1);
             omega0 = 2 * Math.Atan2(omega0, 4);
 
-            Complex end = new Complex(-1, 0);
             var array1 = new Complex[2 * filterOrder + 1];
 
             for (int i = 0; i < 2 * filterOrder + 1; i++)
             {
-                array1[i] = Complex.Exp(-Complex.Sqrt(end) * omega0 * (double)i);
+                array1[i] = Complex.Exp(-Complex.Sqrt(-1) * omega0 * i);
             }
 
             double value1 = 0;
@@ -248,8 +244,8 @@ namespace DordaVia
         private static double[] ComputeDenCoeffs(int filterOrder, double lcutoff, double ucutoff)
         {
             // get the cornerfrequecny in standard domain
-            var cornerFreq = Math.Cos(PI * (ucutoff + lcutoff) / 2);
-            var theta = PI * (ucutoff - lcutoff) / 2;
+            var cornerFreq = Math.Cos(Math.PI * (ucutoff + lcutoff) / 2);
+            var theta = Math.PI * (ucutoff - lcutoff) / 2;
 
             var sinTheta = Math.Sin(theta);
             var cosTheta = Math.Cos(theta);
@@ -261,7 +257,7 @@ namespace DordaVia
 
             for (int k = 0; k < filterOrder; k++)
             {
-                var phi = PI * (2 * k + 1) / (2 * filterOrder);
+                var phi = Math.PI * (2 * k + 1) / (2 * filterOrder);
                 var sinPhi = Math.Sin(phi);
                 var cosPhi = Math.Cos(phi);
 
@@ -314,35 +310,35 @@ namespace DordaVia
 
         private static double[] ComputeHp(int filterOrder)
         {
-            var num_coeffs = ComputeLp(filterOrder);
+            var numCoeffs = ComputeLp(filterOrder);
             for (int i = 0; i <= filterOrder; i++)
             {
                 if (i % 2 != 0)
                 {
-                    num_coeffs[i] = -num_coeffs[i];
+                    numCoeffs[i] = -numCoeffs[i];
                 }
             }
 
-            return num_coeffs;
+            return numCoeffs;
         }
 
         private static double[] ComputeLp(int filterOrder)
         {
-            var den_coeffs = new double[filterOrder + 1];
-            den_coeffs[0] = 1;
-            den_coeffs[1] = filterOrder;
+            var numCoeffs = new double[filterOrder + 1];
+            numCoeffs[0] = 1;
+            numCoeffs[1] = filterOrder;
             int m = filterOrder / 2;
 
             for (int i = 2; i <= m; i++)
             {
-                den_coeffs[i] = ((filterOrder - i + 1) * den_coeffs[i - 1]) / i;
-                den_coeffs[filterOrder - i] = den_coeffs[i];
+                numCoeffs[i] = ((filterOrder - i + 1) * numCoeffs[i - 1]) / i;
+                numCoeffs[filterOrder - i] = numCoeffs[i];
             }
 
-            den_coeffs[filterOrder - 1] = filterOrder;
-            den_coeffs[filterOrder] = 1;
+            numCoeffs[filterOrder - 1] = filterOrder;
+            numCoeffs[filterOrder] = 1;
 
-            return den_coeffs;
+            return numCoeffs;
         }
 
         public double[] ApplyFilter(double[] x)
