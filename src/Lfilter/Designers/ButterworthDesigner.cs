@@ -41,8 +41,7 @@ namespace Lfilter.Designers
             var secs = PolesToSosWithFixedZeros(zPoles, order, zeroAtPlusOne: false);
 
             // DC 이득 1로 정규화
-            double w = 0.0;
-            secs = NormalizeGain(secs, w, targetMag: 1.0);
+            secs = NormalizeGain(secs, w: 0.0, targetMag: 1.0);
 
             return secs.Select(s => (s.b0, s.b1, s.b2, s.a0, s.a1, s.a2)).ToArray();
         }
@@ -65,8 +64,7 @@ namespace Lfilter.Designers
             var secs = PolesToSosWithFixedZeros(zPoles, order, zeroAtPlusOne: true);
 
             // Nyquist에서 이득 1로 정규화
-            double w = Math.PI;
-            secs = NormalizeGain(secs, w, targetMag: 1.0);
+            secs = NormalizeGain(secs, w: Math.PI, targetMag: 1.0);
 
             return secs.Select(s => (s.b0, s.b1, s.b2, s.a0, s.a1, s.a2)).ToArray();
         }
@@ -82,7 +80,7 @@ namespace Lfilter.Designers
             double W1 = 2.0 * fs * Math.Tan(Math.PI * f1 / fs);
             double W2 = 2.0 * fs * Math.Tan(Math.PI * f2 / fs);
             double Bw = W2 - W1;                // 밴드폭
-            double W0_2 = Math.Sqrt(W1 * W2);   // 중심각주파수
+            double W0 = Math.Sqrt(W1 * W2);   // 중심각주파수
 
             // 2) LP 프로토타입 Butterworth 극점(차수 N)
             var pLP = ButterworthPoles(order).ToList(); // |p|=1, 좌반평면
@@ -93,7 +91,7 @@ namespace Lfilter.Designers
             foreach (var p in pLP)
             {
                 var ap = Bw * p;                      // 복소
-                var disc = Complex.Sqrt(ap * ap - 4.0 * (W0_2 * W0_2)); // 복소
+                var disc = Complex.Sqrt(ap * ap - 4.0 * (W0 * W0)); // 복소
                 var s1 = 0.5 * (ap + disc);
                 var s2 = 0.5 * (ap - disc);
                 sPoles.Add(s1);
@@ -202,7 +200,7 @@ namespace Lfilter.Designers
                     b0 = 1;
 
                     // 2차 섹션: 중복근에만 ±1 배치
-                    b1 = zeroAtPlusOne ? -2.0 * 1.0 : 2.0 * 1.0;
+                    b1 = zeroAtPlusOne ? -2.0 : 2.0;
                     b2 = 1;
                 }
 
